@@ -34,7 +34,7 @@ namespace AxMSTSCLib
     /// </summary>
     public class AdvancedSettings
     {
-        public int RDPPort { get; set; } = 3389;
+        public int RDPPort { get; set; }
         public bool EnableCredSspSupport { get; set; }
         public string ClearTextPassword { get; set; }
     }
