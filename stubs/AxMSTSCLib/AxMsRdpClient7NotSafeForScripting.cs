@@ -108,7 +108,6 @@ namespace AxMSTSCLib
                         if (client == current)
                         {
                             Connected = 1;
-                            Invalidate();
                         }
                     }, null);
                     byte[] buffer = new byte[4096];
@@ -138,7 +137,6 @@ namespace AxMSTSCLib
             client?.Close();
             client = null;
             Connected = 0;
-            Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
