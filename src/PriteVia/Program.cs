@@ -17,7 +17,7 @@ namespace WinRemoteDesktop
         static void Main(string[] args)
         {
             Application.EnableVisualStyles();
-            string decry_Michine = null;
+            string encryConnectionData = null;
             // 参数为一个加密字符串，包含连接信息
             if (args.Length != 1)
             {
@@ -26,13 +26,13 @@ namespace WinRemoteDesktop
             }
             else
             {
-                decry_Michine = args[0];
+                encryConnectionData = args[0];
             }
 
             string decryConnectionData = null;
             try
             {
-                decryConnectionData = new EncryDecry().Decrypt_Custom(decry_Michine, "");
+                decryConnectionData = new EncryDecry().Decrypt_Custom(encryConnectionData, "");
             }
             catch (Exception ex)
             {
