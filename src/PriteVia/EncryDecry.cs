@@ -40,8 +40,8 @@ namespace WinRemoteDesktop
             string IV = MD5Encryption.Substring(0, 16);
 
 
-            byte[] deryptResult = Convert.FromBase64String(Encryption);
-            return this.Decrypt(deryptResult, KEY, IV);
+            byte[] encryptedBytes = Convert.FromBase64String(Encryption);
+            return this.Decrypt(encryptedBytes, KEY, IV);
 
         }
         /// <summary>
@@ -66,19 +66,19 @@ namespace WinRemoteDesktop
             return Encoding.UTF8.GetString(decrypto_byt);
         }
 
-        public string Decrypt(byte[] decryptStr, string key,string iv)
+        public string Decrypt(byte[] decryptBytes, string key,string iv)
         {
             AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
             aes.BlockSize = 128;
             aes.KeySize = 256;
             aes.Key = Encoding.UTF8.GetBytes(key);
-            aes.IV = Encoding.UTF8.GetBytes(iv); ;
+            aes.IV = Encoding.UTF8.GetBytes(iv);
             aes.Padding = PaddingMode.PKCS7;
             aes.Mode = CipherMode.CBC;
 
             //解密
             var decrypto = aes.CreateDecryptor(aes.Key, aes.IV);
-            var decrypto_byt = decrypto.TransformFinalBlock(decryptStr, 0, decryptStr.Length);
+            var decrypto_byt = decrypto.TransformFinalBlock(decryptBytes, 0, decryptBytes.Length);
             decrypto.Dispose();
 
             return Encoding.UTF8.GetString(decrypto_byt);
